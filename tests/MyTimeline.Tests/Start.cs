@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Reflection;
+using System.Windows.Threading;
+using Emulator;
+using Microsoft.Phone.BackgroundTransfer;
+using Microsoft.Phone.Shell;
+using MyTimeline;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MyTimeline.Tests
+{
+    /// <summary>Starts the app on the emulator, as after a fresh install: an empty store, no tiles, no transfers.</summary>
+    public static class Start
+    {
+        public static StringWriter Output;
+
+        public static void Clean()
+        {
+            Dispatcher.RunPending();
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication()) store.Remove();
+            IsolatedStorageSettings.ApplicationSettings.Clear();
+            typeof(App).GetField("viewModel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            foreach (var tile in ShellTile.ActiveTiles) tile.Delete();
+            foreach (var request in BackgroundTransferService.Requests) BackgroundTransferService.Remove(request);
+            Microsoft.Phone.Marketplace.LicenseInformation.Trial = true;
+        }
+
+        /// <summary>A phone showing the given page; answers are the lines message boxes read.</summary>
+        public static Phone Phone(string uri = "/MainPage.xaml", string answers = "")
+        {
+            Output = new StringWriter();
+            Console.SetOut(Output);
+            Console.SetIn(new StringReader(answers));
+            return new Phone(uri);
+        }
+    }
+}
