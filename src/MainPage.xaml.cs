@@ -255,7 +255,7 @@ namespace MyTimeline
             }
             else if (item.Name == "Settings")
             {
-                NavigationService.Navigate(new Uri("/AppCore;component/SettingsPage.xaml", UriKind.Relative));
+                NavigationService.Navigate(new Uri("/Settings.xaml", UriKind.Relative));
             }
         }
 

@@ -43,7 +43,7 @@ namespace MyTimeline
 
         private void mnuSettings_Click(object sender, EventArgs e)
         {
-            NavigationService.Navigate(new Uri("/AppCore;component/SettingsPage.xaml", UriKind.Relative));
+            NavigationService.Navigate(new Uri("/Settings.xaml", UriKind.Relative));
         }
 
         private void btnNew_Click(object sender, EventArgs e)

@@ -162,6 +162,7 @@ namespace Emulator
             var items = element as ItemsControl;
             if (items != null && items.Items.Cast<object>().Any(i => !(i is FrameworkElement)))
             {
+                if (items is ListPicker) return;
                 for (int i = 0; i < items.Items.Count; i++)
                     screen.Append(new string(' ', depth * 2 + 2)).Append('[').Append(i).Append("] ").AppendLine(ItemText(items, i));
                 return;

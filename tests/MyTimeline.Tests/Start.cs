@@ -23,10 +23,16 @@ namespace MyTimeline.Tests
             Dispatcher.RunPending();
             using (var store = IsolatedStorageFile.GetUserStoreForApplication()) store.Remove();
             IsolatedStorageSettings.ApplicationSettings.Clear();
-            typeof(App).GetField("viewModel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            NewProcess();
             foreach (var tile in ShellTile.ActiveTiles) tile.Delete();
             foreach (var request in BackgroundTransferService.Requests) BackgroundTransferService.Remove(request);
             Microsoft.Phone.Marketplace.LicenseInformation.Trial = true;
+        }
+
+        /// <summary>As when the app starts in a new process: the view model is made again.</summary>
+        public static void NewProcess()
+        {
+            typeof(App).GetField("viewModel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         /// <summary>A phone showing the given page; answers are the lines message boxes read.</summary>
