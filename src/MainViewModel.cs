@@ -68,7 +68,7 @@ namespace MyTimeline
 
         /// <summary>
         /// With no current project this is just the root folder, for example "projects"; otherwise
-        /// it is "projects\" plus the project ID.
+        /// it is "projects/" plus the project ID.
         /// </summary>
         public string CurrentProjectPath
         {
@@ -77,7 +77,7 @@ namespace MyTimeline
                 if (CurrentProject == null)
                     return CurrentPath;
                 else
-                    return CurrentPath + "\\" + CurrentProject.ID;
+                    return CurrentPath + "/" + CurrentProject.ID;
             }
 
            

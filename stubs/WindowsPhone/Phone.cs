@@ -243,12 +243,12 @@ namespace Microsoft.Phone.Tasks
         {
             var task = waiting;
             if (task == null) return false;
-            waiting = null;
             var result = new PhotoResult { TaskResult = TaskResult.Cancel };
             if (file != null)
             {
                 result = new PhotoResult { TaskResult = TaskResult.OK, ChosenPhoto = File.OpenRead(file), OriginalFileName = Path.GetFullPath(file) };
             }
+            waiting = null;
             if (task.Completed != null) task.Completed(task, result);
             return true;
         }
