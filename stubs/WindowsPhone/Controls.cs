@@ -21,9 +21,7 @@ namespace System.Windows.Controls
 
         protected override void InsertItem(int index, UIElement item)
         {
-            var element = item as FrameworkElement;
-            if (element != null) element.Parent = owner;
-            base.InsertItem(index, item);
+            base.InsertItem(index, owner.Adopt(item));
         }
     }
 
@@ -44,17 +42,12 @@ namespace System.Windows.Controls
         public object Content
         {
             get { return content; }
-            set
-            {
-                content = value;
-                var element = value as FrameworkElement;
-                if (element != null) element.Parent = this;
-            }
+            set { content = Adopt(value); }
         }
 
         public override IEnumerable<FrameworkElement> LogicalChildren
         {
-            get { return base.LogicalChildren.Concat(Content is FrameworkElement ? new[] { (FrameworkElement)Content } : new FrameworkElement[0]); }
+            get { return base.LogicalChildren.Concat(new[] { Content }.OfType<FrameworkElement>()); }
         }
     }
 
@@ -129,12 +122,7 @@ namespace System.Windows.Controls
         public UIElement Child
         {
             get { return child; }
-            set
-            {
-                child = value;
-                var element = value as FrameworkElement;
-                if (element != null) element.Parent = this;
-            }
+            set { child = Adopt(value); }
         }
 
         public Brush Background { get; set; }
@@ -143,7 +131,7 @@ namespace System.Windows.Controls
 
         public override IEnumerable<FrameworkElement> LogicalChildren
         {
-            get { return base.LogicalChildren.Concat(Child is FrameworkElement ? new[] { (FrameworkElement)Child } : new FrameworkElement[0]); }
+            get { return base.LogicalChildren.Concat(new[] { Child }.OfType<FrameworkElement>()); }
         }
     }
 
@@ -295,17 +283,12 @@ namespace System.Windows.Controls.Primitives
         public UIElement Child
         {
             get { return child; }
-            set
-            {
-                child = value;
-                var element = value as FrameworkElement;
-                if (element != null) element.Parent = this;
-            }
+            set { child = Adopt(value); }
         }
 
         public override IEnumerable<FrameworkElement> LogicalChildren
         {
-            get { return base.LogicalChildren.Concat(Child is FrameworkElement ? new[] { (FrameworkElement)Child } : new FrameworkElement[0]); }
+            get { return base.LogicalChildren.Concat(new[] { Child }.OfType<FrameworkElement>()); }
         }
     }
 }

@@ -27,7 +27,6 @@ namespace System.Windows.Navigation
         public NavigatingCancelEventArgs(Uri uri, NavigationMode mode) { Uri = uri; NavigationMode = mode; }
         public Uri Uri { get; private set; }
         public NavigationMode NavigationMode { get; private set; }
-        public bool Cancel { get; set; }
     }
 
     public class NavigationFailedEventArgs : EventArgs
@@ -52,8 +51,6 @@ namespace System.Windows.Navigation
         private readonly Microsoft.Phone.Controls.PhoneApplicationFrame frame;
         internal NavigationService(Microsoft.Phone.Controls.PhoneApplicationFrame frame) { this.frame = frame; }
         public bool Navigate(Uri source) { return frame.Navigate(source); }
-        public void GoBack() { frame.GoBack(); }
-        public bool CanGoBack { get { return frame.CanGoBack; } }
     }
 }
 

@@ -214,7 +214,6 @@ namespace Microsoft.Phone.Tasks
     public class TaskEventArgs : EventArgs
     {
         public TaskResult TaskResult { get; set; }
-        public Exception Error { get; set; }
     }
 
     public class PhotoResult : TaskEventArgs

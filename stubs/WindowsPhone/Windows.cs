@@ -68,8 +68,6 @@ namespace System.Windows
         internal XElement Xaml;
         internal object Component;
 
-        public DependencyObject LoadContent() { return LoadContent(null); }
-
         internal FrameworkElement LoadContent(FrameworkElement parent)
         {
             return (FrameworkElement)XamlLoader.Create(Xaml, new XamlLoader.Context(Component), parent);
@@ -94,8 +92,6 @@ namespace System.Windows
             if (which == "up" && MouseLeftButtonUp != null) MouseLeftButtonUp(this, args);
             if (which == "move" && MouseMove != null) MouseMove(this, args);
         }
-
-        public bool HasMouseHandlers { get { return MouseLeftButtonDown != null || MouseLeftButtonUp != null; } }
     }
 
     public class FrameworkElement : UIElement
@@ -155,6 +151,14 @@ namespace System.Windows
             if (NameScope.TryGetValue(name, out found)) return found;
             var parent = Parent as FrameworkElement;
             return parent == null ? null : parent.FindName(name);
+        }
+
+        /// <summary>Makes this element the parent of the child, when the child is an element.</summary>
+        internal T Adopt<T>(T child)
+        {
+            var element = child as FrameworkElement;
+            if (element != null) element.Parent = this;
+            return child;
         }
 
         internal object FindResource(object key)

@@ -56,9 +56,12 @@ namespace MyTimeline.Tests
             Editor.AddText(phone, "2024-05-03", "Beach", 0, 0);
             phone.Do("bar Save");
             string id = App.ViewModel.CurrentProject.ID;
+            phone.Do("hold lstAll 0 Share");
+            phone.Do("bar Cancel");
+            Assert.IsType<MainPage>(phone.Page);
             Share(phone);
 
-            Assert.Contains("Holiday | ", phone.Screen().Split('\n').Single(l => l.Contains("[0] Holiday |")));
+            Assert.Single(((ListBox)phone.Find("lstShared")).Items);
             Assert.True(FileManager.LoadProject(id).Shared);
             Assert.True(Web.WaitFor(() => server.Uploads.ContainsKey("1/" + id)));
             using (var zip = new ZipArchive(new MemoryStream(server.Uploads["1/" + id])))
