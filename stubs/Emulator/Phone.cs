@@ -45,7 +45,7 @@ namespace Emulator
                 switch (words[0])
                 {
                     case "tap":
-                        var element = Find(words[1]);
+                        var element = OnScreen(words[1]);
                         if (element is Button) ((Button)element).RaiseClick();
                         else
                         {
@@ -55,10 +55,10 @@ namespace Emulator
                         }
                         break;
                     case "select":
-                        ((Selector)Find(words[1])).SelectedIndex = int.Parse(words[2]);
+                        ((Selector)OnScreen(words[1])).SelectedIndex = int.Parse(words[2]);
                         break;
                     case "set":
-                        var target = Find(words[1]);
+                        var target = OnScreen(words[1]);
                         var property = target.GetType().GetProperty(words[2]);
                         string text = rest.Substring(words[1].Length).Trim().Substring(words[2].Length).Trim();
                         property.SetValue(target, ConvertText(text, property.PropertyType));
@@ -70,7 +70,7 @@ namespace Emulator
                         item.RaiseClick();
                         break;
                     case "hold":
-                        var list = (ItemsControl)Find(words[1]);
+                        var list = (ItemsControl)OnScreen(words[1]);
                         var menu = ContextMenuService.GetContextMenu(list.ItemContainers[int.Parse(words[2])]);
                         menu.IsOpen = true;
                         string header = string.Join(" ", words.Skip(3));
@@ -80,7 +80,7 @@ namespace Emulator
                         menuItem.RaiseClick();
                         break;
                     case "move":
-                        var moved = Find(words[1]);
+                        var moved = OnScreen(words[1]);
                         var viewer = moved as ScrollViewer;
                         if (viewer != null) viewer.HorizontalOffset = viewer.ScrollableWidth;
                         moved.RaiseMouse("move", new Point(moved.Margin.Left + 1, moved.Margin.Top + 1));
@@ -128,6 +128,16 @@ namespace Emulator
             var element = Page.FindName(parts[0]) as FrameworkElement ?? All(Page).FirstOrDefault(e => e.Name == parts[0]);
             if (element == null) throw new ArgumentException("nothing named " + parts[0]);
             foreach (var index in parts.Skip(1)) element = element.LogicalChildren.ElementAt(int.Parse(index));
+            return element;
+        }
+
+        /// <summary>An element a person can reach: none of it or its parents collapsed or in a closed popup.</summary>
+        private FrameworkElement OnScreen(string nameOrPath)
+        {
+            var element = Find(nameOrPath);
+            for (var e = element; e != null; e = e.Parent as FrameworkElement)
+                if (e.Visibility == Visibility.Collapsed || e is Popup && !((Popup)e).IsOpen)
+                    throw new ArgumentException(nameOrPath + " is not on the screen");
             return element;
         }
 
