@@ -65,12 +65,16 @@ namespace System.Windows
             return created;
         }
 
+        /// <summary>The namespaces the default xmlns maps to: this stand-in's System.Windows.*.</summary>
+        private static readonly string[] PresentationNamespaces = typeof(XamlLoader).Assembly.GetTypes()
+            .Select(t => t.Namespace).Where(n => n != null && n.StartsWith("System.Windows")).Distinct().ToArray();
+
         private static Type ResolveType(XName name)
         {
             string ns = name.NamespaceName;
             IEnumerable<string> namespaces;
             if (ns == Presentation)
-                namespaces = typeof(XamlLoader).Assembly.GetTypes().Select(t => t.Namespace).Where(n => n != null && n.StartsWith("System.Windows")).Distinct();
+                namespaces = PresentationNamespaces;
             else if (ns.StartsWith("clr-namespace:"))
                 namespaces = new[] { ns.Substring("clr-namespace:".Length).Split(';')[0] };
             else
