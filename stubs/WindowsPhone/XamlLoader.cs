@@ -115,7 +115,7 @@ namespace System.Windows
                 }
                 var property = target.GetType().GetProperty(local);
                 if (property == null) throw new InvalidOperationException(target.GetType().Name + " has no property " + local);
-                SetValue(target, property, attribute.Value, context, self);
+                SetValue(target, property, attribute.Value, self);
             }
             foreach (var child in xml.Elements())
             {
@@ -157,14 +157,14 @@ namespace System.Windows
             else throw new InvalidOperationException(target.GetType().Name + " takes no content");
         }
 
-        private static void SetValue(object target, PropertyInfo property, string text, Context context, FrameworkElement owner)
+        private static void SetValue(object target, PropertyInfo property, string text, FrameworkElement owner)
         {
             if (!text.StartsWith("{"))
             {
                 property.SetValue(target, ConvertText(text, property.PropertyType));
                 return;
             }
-            var markup = ParseMarkup(text, context, owner);
+            var markup = ParseMarkup(text, owner);
             var binding = markup as BindingExpression;
             if (binding == null)
             {
@@ -179,7 +179,7 @@ namespace System.Windows
         }
 
         /// <summary>{StaticResource Key} gives the resource; {Binding Path, Converter={StaticResource Key}} a binding.</summary>
-        private static object ParseMarkup(string text, Context context, FrameworkElement owner)
+        private static object ParseMarkup(string text, FrameworkElement owner)
         {
             string body = text.Substring(1, text.Length - 2).Trim();
             int space = body.IndexOf(' ');
@@ -198,8 +198,10 @@ namespace System.Windows
             }
             if (kind == "StaticResource")
             {
-                object found = owner != null ? owner.FindResource(args[0]) : null;
-                if (found == null && Application.Current != null) Application.Current.Resources.TryGetValue(args[0], out found);
+                // An element looks in its own and its parents' resources, then the application's.
+                object found = null;
+                if (owner != null) found = owner.FindResource(args[0]);
+                else if (Application.Current != null) Application.Current.Resources.TryGetValue(args[0], out found);
                 if (found == null) throw new InvalidOperationException("No resource " + args[0]);
                 return found;
             }
@@ -211,7 +213,7 @@ namespace System.Windows
                 string name = eq < 0 ? "Path" : arg.Substring(0, eq).Trim();
                 string value = eq < 0 ? arg : arg.Substring(eq + 1).Trim();
                 if (name == "Path") binding.Path = value;
-                else if (name == "Converter") binding.Converter = (IValueConverter)ParseMarkup(value, context, owner);
+                else if (name == "Converter") binding.Converter = (IValueConverter)ParseMarkup(value, owner);
             }
             return binding;
         }
