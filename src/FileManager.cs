@@ -66,15 +66,20 @@ namespace MyTimeline
         /// <summary>
         /// Save the current project to disk.
         /// </summary>
-        public static void SaveProject(TimeLineProject project)
+        /// <returns>False when the project could not be written.</returns>
+        public static bool SaveProject(TimeLineProject project)
         {
-            // Any failure, including a serialization error, is swallowed, so callers cannot tell
-            // whether the project reached disk.
             try
             {
                 string projectPath = "projects/" + project.ID + "/project.xml";
                 using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
                 {//save
+                    // The project is serialized in memory before the old file is touched, so a
+                    // serialization error leaves the old file in place.
+                    var xmlSerializer = new XmlSerializer(typeof(TimeLineProject));
+                    var xml = new MemoryStream();
+                    xmlSerializer.Serialize(xml, project);
+
                     // Delete it if it already exists
                     if (store.FileExists(projectPath))
                     {
@@ -84,17 +89,17 @@ namespace MyTimeline
                     }
 
                     // Save project to that file.
-                    var xmlSerializer = new XmlSerializer(typeof(TimeLineProject));
-                    // If Serialize throws, Close is skipped and the file may stay open and half
-                    // written until the store releases it.
-                    var isfs = store.OpenFile(projectPath, System.IO.FileMode.CreateNew);
-                    xmlSerializer.Serialize(isfs, project);
-                    isfs.Close();
+                    using (var isfs = store.OpenFile(projectPath, System.IO.FileMode.CreateNew))
+                    {
+                        xml.WriteTo(isfs);
+                    }
                 }
+                return true;
             }
             catch (Exception e)
             {
                 var x = e.Message;
+                return false;
             }
         }
 

@@ -153,8 +153,13 @@ namespace MyTimeline
             //Save The Project
             App.ViewModel.ClearItems();
             // The view model's item list is cleared before the project is written and the page
-            // goes back to the start page.
-            FileManager.SaveProject(App.ViewModel.CurrentProject);
+            // goes back to the start page; a project that could not be written keeps the page.
+            if (!FileManager.SaveProject(App.ViewModel.CurrentProject))
+            {
+                objNotify.Text = "Unable to save the timeline.";
+                objNotify.IsOpen = true;
+                return;
+            }
 
             //Return To Startpage
             NavigationService.Navigate(new Uri("/MainPage.xaml", UriKind.Relative));         
