@@ -369,6 +369,19 @@ namespace MyTimeline
             if (item == null)
                 item = new TimeItem();
 
+            //Person didn't select an image or text! The text counts unless the type is Image, the
+            //image unless it is Text. This is checked before the item is changed, so a refused
+            //edit leaves it as it was.
+            if (string.IsNullOrWhiteSpace(objInputType.SelectedItem.ToString() == "Image" ? null : txtInput.Text) && string.IsNullOrWhiteSpace(objInputType.SelectedItem.ToString() == "Text" ? null : SelectedImageName))
+            {
+              objNotify.Text = "Please select an image or some text";
+              objNotify.IsOpen = true;
+              return;
+            }
+
+            // Put back when the date is refused below, so that Cancel leaves the item as it was.
+            DateTime previousDate = item.Date;
+
             if (objDate.Value.HasValue)
             {
                 item.Date = objDate.Value.Value;
@@ -387,6 +400,7 @@ namespace MyTimeline
                 // new item is checked from the first selected square instead.
                 if (!ValidateDate(item.Date, item.Coords.First()))
                 {
+                    item.Date = previousDate;
                     objNotify.Text = "The date in this square must be later then the previous squares";
                     objNotify.IsOpen = true;
                     return;
@@ -413,21 +427,21 @@ namespace MyTimeline
                 item.BackgroundColour = ((Deuce<Color, string>)objBackgroundColour.SelectedItem).One;
                 item.FontSize = CurrentFontSize;
               }
+            else
+            {
+                item.Text = null;
+            }
 
             //The user selected image or image&text so we should save image info
           if (objInputType.SelectedItem.ToString() == "Image" || objInputType.SelectedItem.ToString()=="Image & Text")
             {
               item.ImageName = SelectedImageName;
             }
-
-          //Person didn't select an image or text!
-          if (string.IsNullOrWhiteSpace(item.Text) && string.IsNullOrWhiteSpace(item.ImageName))
+            else
             {
-              objNotify.Text = "Please select an image or some text";
-              objNotify.IsOpen = true;
-              return;
-            }            
-         
+                item.ImageName = null;
+            }
+
             // When an existing item is edited, SelectedSquares was cleared on tap, so the item
             // keeps its coordinates and is not added a second time.
             if (SelectedSquares.Count > 0)

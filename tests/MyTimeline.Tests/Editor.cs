@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
 using Emulator;
 
@@ -24,6 +25,13 @@ namespace MyTimeline.Tests
             var grid = (Grid)phone.Find("objGrid");
             var square = grid.Children.OfType<Border>().First(b => Equals(b.Tag, new Deuce<int, int>(column, row)));
             phone.Do("tap objGrid/" + grid.Children.IndexOf(square));
+        }
+
+        /// <summary>Taps the drawn item, its picture first where it has one.</summary>
+        public static void TapItem(Phone phone, TimeItem item)
+        {
+            var grid = (Grid)phone.Find("objGrid");
+            phone.Do("tap objGrid/" + grid.Children.IndexOf(grid.Children.OfType<FrameworkElement>().First(e => e.Tag == item)));
         }
 
         /// <summary>Selects squares given as (column, row) pairs, Add, a date and a text, Ok.</summary>

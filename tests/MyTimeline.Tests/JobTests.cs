@@ -59,15 +59,14 @@ namespace MyTimeline.Tests
             Assert.Contains("\"Beach\"", phone.Screen());
 
             var grid = (Grid)phone.Find("objGrid");
-            var drawn = grid.Children.OfType<Border>().First(b => b.Tag == item);
-            Assert.Equal(340, drawn.Width);
-            phone.Do("tap objGrid/" + grid.Children.IndexOf(drawn));
+            Assert.Equal(340, grid.Children.OfType<Border>().First(b => b.Tag == item).Width);
+            Editor.TapItem(phone, item);
             Assert.True(((Popup)phone.Find("objEditItem")).IsOpen);
             Assert.Equal("Beach", ((TextBox)phone.Find("txtInput")).Text);
             phone.Do("tap btnEditItemCancel");
             Assert.False(((Popup)phone.Find("objEditItem")).IsOpen);
 
-            phone.Do("tap objGrid/" + grid.Children.IndexOf(grid.Children.OfType<Border>().First(b => b.Tag == item)));
+            Editor.TapItem(phone, item);
             phone.Do("tap btnDeleteItem");
             Assert.Empty(App.ViewModel.CurrentProject.Items);
             Assert.Equal(40, grid.Children.Count);

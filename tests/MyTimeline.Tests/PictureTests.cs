@@ -75,6 +75,14 @@ namespace MyTimeline.Tests
                 }
             }
             Assert.Contains("Image (picture 400x200)", phone.Screen());
+
+            var item = App.ViewModel.CurrentProject.Items.Single();
+            Editor.TapItem(phone, item);
+            phone.Do("select objInputType 0");
+            phone.Do("set txtInput Text Beach");
+            phone.Do("tap btnEditItemOk");
+            Assert.Null(item.ImageName);
+            Assert.DoesNotContain("picture", phone.Screen());
         }
 
         [Fact]

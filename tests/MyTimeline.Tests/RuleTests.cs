@@ -47,6 +47,19 @@ namespace MyTimeline.Tests
             phone.Do("set objDate Value 2024-05-03");
             phone.Do("tap btnEditItemOk");
             Assert.Equal(2, App.ViewModel.CurrentProject.Items.Count);
+
+            var before = App.ViewModel.CurrentProject.Items.Single(i => i.Text == "Before");
+            Editor.TapItem(phone, before);
+            phone.Do("set txtInput Text");
+            phone.Do("tap btnEditItemOk");
+            Assert.Equal("Please select an image or some text", Editor.Notification(phone));
+            phone.Do("set txtInput Text Before");
+            phone.Do("set objDate Value 2024-05-01");
+            phone.Do("tap btnEditItemOk");
+            Assert.Equal("The date in this square must be later then the previous squares", Editor.Notification(phone));
+            phone.Do("tap btnEditItemCancel");
+            Assert.Equal("Before", before.Text);
+            Assert.Equal(new System.DateTime(2024, 5, 3), before.Date);
         }
 
         [Theory]
