@@ -71,6 +71,13 @@ namespace MyTimeline
                 {
                     App.ViewModel.SharedItems.Remove(App.ViewModel.CurrentProject);
                 }
+
+                // The page of a deleted timeline is left for the main page it came from.
+                App.ViewModel.CurrentProject = null;
+                if (NavigationService.CanGoBack)
+                    NavigationService.GoBack();
+                else
+                    NavigationService.Navigate(new Uri("/MainPage.xaml", UriKind.Relative));
             }
         }
 

@@ -51,6 +51,8 @@ namespace System.Windows.Navigation
         private readonly Microsoft.Phone.Controls.PhoneApplicationFrame frame;
         internal NavigationService(Microsoft.Phone.Controls.PhoneApplicationFrame frame) { this.frame = frame; }
         public bool Navigate(Uri source) { return frame.Navigate(source); }
+        public bool CanGoBack { get { return frame.CanGoBack; } }
+        public void GoBack() { frame.GoBack(); }
     }
 }
 

@@ -164,6 +164,14 @@ namespace MyTimeline.Tests
             Assert.Empty(((ListBox)phone.Find("lstAll")).Items);
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
                 Assert.False(store.DirectoryExists("projects/" + id));
+
+            phone = Editor.NewTimeline("Trip", answers: "ok\n");
+            phone.Do("bar Save");
+            phone.Do("select lstAll 0");
+            phone.Do("bar Delete");
+            Assert.IsType<MainPage>(phone.Page);
+            Assert.Empty(((ListBox)phone.Find("lstAll")).Items);
+            Assert.Null(App.ViewModel.CurrentProject);
         }
 
         [Fact]
