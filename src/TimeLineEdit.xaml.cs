@@ -131,6 +131,10 @@ namespace MyTimeline
             objEditItem.IsOpen = false;
             objNewTimeLine.IsOpen = true;
 
+            // Before a timeline is created there are no settings to fill in yet.
+            if (App.ViewModel.CurrentProject == null)
+                return;
+
             txtName.Text = App.ViewModel.CurrentProject.Name;
             lstTimeLineType.SelectedItem = App.ViewModel.CurrentProject.HeaderType;
 

@@ -78,7 +78,13 @@ namespace MyTimeline.Tests
         [Fact]
         public void Timeline_settings_rename_and_change_the_header_type()
         {
-            var phone = Editor.NewTimeline("Holiday");
+            var phone = Start.Phone();
+            phone.Do("select lstActions 0");
+            phone.Do("bar Timeline Settings");
+            Assert.DoesNotContain("[error]", Start.Output.ToString());
+            Assert.True(((Popup)phone.Find("objNewTimeLine")).IsOpen);
+
+            phone = Editor.NewTimeline("Holiday");
             phone.Do("bar Timeline Settings");
             Assert.Equal("Holiday", ((TextBox)phone.Find("txtName")).Text);
             Assert.Contains("/MyTimeline;component/Images/icon.png", phone.Screen());
