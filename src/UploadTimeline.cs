@@ -106,7 +106,7 @@ namespace MyTimeline
             if (BackgroundTransferService.Requests.Count<BackgroundTransferRequest>() >= 5)
             {
                 base.Dispatcher.BeginInvoke(delegate {
-                    this.objProgress.IsIndeterminate = true;
+                    this.objProgress.IsIndeterminate = false;
                     MessageBox.Show("The maximum number of background file transfer requests for this application has been exceeded. ");
                 });
             }
@@ -126,7 +126,7 @@ namespace MyTimeline
                 catch
                 {
                     base.Dispatcher.BeginInvoke(delegate {
-                        this.objProgress.IsIndeterminate = true;
+                        this.objProgress.IsIndeterminate = false;
                         MessageBox.Show("Unable to prepare file for upload, please restart the app and try again. ");
                     });
                     // Without the moved file there is nothing to upload, so no request is created.
@@ -184,7 +184,7 @@ namespace MyTimeline
                 }
                 // This runs on every path that reaches Add, whether it succeeded or failed.
                 base.Dispatcher.BeginInvoke(delegate {
-                    this.objProgress.IsIndeterminate = true;
+                    this.objProgress.IsIndeterminate = false;
                 });
             }
         }
