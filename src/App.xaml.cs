@@ -154,10 +154,11 @@ namespace MyTimeline
         {
             get
             {
-                // The view model is created on first access and shared by every page after that.
+                // The view model is created on first access and shared by every page after that;
+                // when the registration thread and a page ask at once, only one is kept.
                 if (viewModel == null)
                 {
-                    viewModel = new MainViewModel();
+                    Interlocked.CompareExchange(ref viewModel, new MainViewModel(), null);
                 }
                 return viewModel;
             }
