@@ -143,14 +143,15 @@ namespace MyTimeline
                                 output.PutNextEntry(fileEntry);
 
                                 // Copy the contents of a file from the store into a file in the archive
-                                Stream inputStream = GetFileStream("projects/" + project.ID + "/" + filename);
-                                // Ensure the stream is at 0
-                                byte[] buffer = inputStream.ReadToEnd();
-                                // ReadToEnd rewinds to position 0 and loads the whole file into
-                                // memory, so a large image is held entirely in RAM while it is
-                                // written.
-                                output.Write(buffer, 0, buffer.Length);
-                                inputStream.Close();
+                                using (Stream inputStream = GetFileStream("projects/" + project.ID + "/" + filename))
+                                {
+                                    // Ensure the stream is at 0
+                                    byte[] buffer = inputStream.ReadToEnd();
+                                    // ReadToEnd rewinds to position 0 and loads the whole file into
+                                    // memory, so a large image is held entirely in RAM while it is
+                                    // written.
+                                    output.Write(buffer, 0, buffer.Length);
+                                }
                             }
                             // Finish writes the zip central directory; without it the archive
                             // cannot be opened.
@@ -185,10 +186,11 @@ namespace MyTimeline
                         return null;
 
                     // Load project from that file.
-                    var isfs = store.OpenFile(projectPath, FileMode.Open);
-                    var xmlSerializer = new XmlSerializer(typeof(TimeLineProject));
-                    data = (TimeLineProject)xmlSerializer.Deserialize(isfs);
-                    isfs.Close();
+                    using (var isfs = store.OpenFile(projectPath, FileMode.Open))
+                    {
+                        var xmlSerializer = new XmlSerializer(typeof(TimeLineProject));
+                        data = (TimeLineProject)xmlSerializer.Deserialize(isfs);
+                    }
 
                 }
             }
