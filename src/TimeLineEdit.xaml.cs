@@ -331,18 +331,20 @@ namespace MyTimeline
         private Deuce<int, int> GetSquareWidth()
         {
             Deuce<int, int> size = new Deuce<int, int>(1,1);
+            // A tapped item is measured by its own squares, since tapping it cleared the selection.
+            List<Deuce<int, int>> squares = SelectedItem == null ? SelectedSquares : SelectedItem.Coords;
 
-            if (SelectedSquares.Count == 0)
+            if (squares.Count == 0)
                 return size;
 
-            SelectedSquares.Sort();
+            squares.Sort();
 
             int minx = int.MaxValue;
             int maxx = 0;
             int miny = int.MaxValue;
             int maxy = 0;
 
-            foreach (Deuce<int, int> d in SelectedSquares)
+            foreach (Deuce<int, int> d in squares)
             {
                 if (d.One < minx)
                     minx = d.One;
@@ -835,6 +837,10 @@ namespace MyTimeline
                     }
                 }
             }
+            else
+            {
+                txtInput.Text = "";
+            }
 
             if (!string.IsNullOrWhiteSpace(currentitem.ImageName))
             {
@@ -872,8 +878,9 @@ namespace MyTimeline
              }
 
             // Tapping an item drops any square selection, so the edit popup works on that item
-            // alone.
+            // alone; the grid is drawn again so that no square stays marked.
             SelectedSquares.Clear();
+            RenderTimeline();
             SelectedItem = currentitem;
 
             objEditItem.IsOpen = true;
