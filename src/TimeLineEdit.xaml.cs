@@ -155,15 +155,15 @@ namespace MyTimeline
         void btnSave_Click(object sender, EventArgs e)
         {
             //Save The Project
-            App.ViewModel.ClearItems();
-            // The view model's item list is cleared before the project is written and the page
-            // goes back to the start page; a project that could not be written keeps the page.
+            // A project that could not be written keeps the page. Once it is written, the view
+            // model's item list is cleared and the page goes back to the start page.
             if (!FileManager.SaveProject(App.ViewModel.CurrentProject))
             {
                 objNotify.Text = "Unable to save the timeline.";
                 objNotify.IsOpen = true;
                 return;
             }
+            App.ViewModel.ClearItems();
 
             //Return To Startpage
             NavigationService.Navigate(new Uri("/MainPage.xaml", UriKind.Relative));         
