@@ -761,6 +761,10 @@ namespace MyTimeline
         //Add extra squares when user scrolls to the right
         private void ScrollViewer_MouseMove(object sender, MouseEventArgs e)
         {
+            // Before a timeline is created no grid is drawn, so there is nothing to widen.
+            if (App.ViewModel.CurrentProject == null)
+                return;
+
             // At the right scroll edge, six more columns are added. horizontalSquares keeps the
             // new count, so later re-renders draw the wider grid too.
             if (objScrollView.HorizontalOffset >= objScrollView.ScrollableWidth)

@@ -81,6 +81,7 @@ namespace MyTimeline.Tests
             var phone = Start.Phone();
             phone.Do("select lstActions 0");
             phone.Do("bar Timeline Settings");
+            phone.Do("move objScrollView");
             Assert.DoesNotContain("[error]", Start.Output.ToString());
             Assert.True(((Popup)phone.Find("objNewTimeLine")).IsOpen);
 
