@@ -66,7 +66,9 @@ namespace Microsoft.Phone.BackgroundTransfer
                 throw new InvalidOperationException("Uploads must be in shared/transfers.");
             lock (requests) requests.Add(request);
             request.SetStatus(TransferStatus.Waiting, null);
-            Task.Run(() => Upload(request));
+            // The file is read before Add returns, as the phone holds a queued upload's file: the
+            // app may then clear shared/transfers.
+            Upload(request);
         }
 
         public static void Remove(BackgroundTransferRequest request)
