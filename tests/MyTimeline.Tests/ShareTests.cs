@@ -27,6 +27,12 @@ namespace MyTimeline.Tests
             return project;
         }
 
+        /// <summary>A known user id, so the main page fetches none in the background that would land in a later test.</summary>
+        private static void KnownUser()
+        {
+            ApplicationSettings.UserID = 1;
+        }
+
         private static string StatusOfFirstShared()
         {
             return App.ViewModel.SharedItems.Select(p => p.Status).FirstOrDefault();
@@ -52,6 +58,7 @@ namespace MyTimeline.Tests
         public void Share_uploads_the_zipped_project_and_the_shared_list_follows_the_transfer()
         {
             var server = Web.Server();
+            KnownUser();
             var phone = Editor.NewTimeline("Holiday");
             Editor.AddText(phone, "2024-05-03", "Beach", 0, 0);
             phone.Do("bar Save");
@@ -112,8 +119,12 @@ namespace MyTimeline.Tests
             Assert.Equal("Your user ID is unkown, please try again in a moment.", Editor.Notification(phone));
             Assert.Equal(-1, ((ListBox)phone.Find("lstShared")).SelectedIndex);
 
+            // The requests made without a server have failed before it comes, and Copy link asks
+            // once where a tap asks twice (resetting the selection asks again): no answer is left
+            // to land in a later test.
+            phone.Do("wait 1");
             Web.Server();
-            phone.Do("select lstShared 0");
+            phone.Do("hold lstShared 0 Copy link");
             Assert.True(Web.WaitFor(() => ApplicationSettings.UserID == 1));
             phone.Do("select lstShared 0");
             Assert.Contains("[browser] http://www.timelineshare.example/viewtimeline.aspx?id=1&", Start.Output.ToString());
@@ -124,6 +135,7 @@ namespace MyTimeline.Tests
         {
             var server = Web.Server();
             var project = SharedTimeline();
+            KnownUser();
             server.Uploads["1/" + project.ID] = new byte[] { 1 };
             var phone = Start.Phone(answers: "ok\n");
             phone.Do("hold lstAll 0 Delete");

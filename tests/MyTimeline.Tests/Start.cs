@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Threading;
 using Emulator;
 using Microsoft.Phone.BackgroundTransfer;
@@ -17,9 +18,11 @@ namespace MyTimeline.Tests
     public static class Start
     {
         public static StringWriter Output;
+        private static Phone last;
 
         public static void Clean()
         {
+            StopPolling();
             Dispatcher.RunPending();
             using (var store = IsolatedStorageFile.GetUserStoreForApplication()) store.Remove();
             IsolatedStorageSettings.ApplicationSettings.Clear();
@@ -41,7 +44,21 @@ namespace MyTimeline.Tests
             Output = new StringWriter();
             Console.SetOut(Output);
             Console.SetIn(new StringReader(answers));
-            return new Phone(uri);
+            StopPolling();
+            return last = new Phone(uri);
+        }
+
+        /// <summary>
+        /// One app runs at a time: the main page the last phone shows stops its poll timer, which
+        /// would otherwise read the next app's lists on its own thread, at the same time as its page.
+        /// </summary>
+        private static void StopPolling()
+        {
+            var page = last == null ? null : last.Page as MainPage;
+            var timer = page == null ? null : (Timer)typeof(MainPage).GetField("t", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+            if (timer == null) return;
+            using (var stopped = new ManualResetEvent(false))
+                if (timer.Dispose(stopped)) stopped.WaitOne();
         }
     }
 }
