@@ -217,7 +217,7 @@ namespace MyTimeline
             HttpWebRequest request = WebRequest.Create(new Uri("http://www.timeline-cloud.example/timeline")) as HttpWebRequest;
             // The server identifies the owner by the uid header and the project by the pid header.
             request.Headers["uid"] = App.GenerateID();
-            request.Headers["pid"] = ((string)(id));
+            request.Headers["pid"] = (string)id;
             request.Method = "DELETE";
             // The response is ignored, so a failed server delete goes unnoticed and the local copy
             // is already gone.
@@ -292,21 +292,21 @@ namespace MyTimeline
             }
             // Only projects with a non-blank Status have their status refreshed from the
             // background transfer queue; the others keep what was saved.
-            var xx = from x in data
+            var projectsWithStatus = from x in data
                      where x.Status != null && !string.IsNullOrWhiteSpace(x.Status)
                         select x;
 
-            foreach (var item in xx)
+            foreach (var item in projectsWithStatus)
             {
-                foreach (var item2 in BackgroundTransferService.Requests)
+                foreach (var request in BackgroundTransferService.Requests)
                 {
                     // A transfer request is matched to a project by its Tag, compared
                     // case-insensitively against the project ID.
-                    if (item.ID.Equals(item2.Tag.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                    if (item.ID.Equals(request.Tag.ToString(), StringComparison.InvariantCultureIgnoreCase))
                     {
                         // A transfer error takes precedence over the transfer status, so a failed
                         // upload shows the retry message whatever state it ended in.
-                        if (item2.TransferError != null)
+                        if (request.TransferError != null)
                         {
                             item.Status = "Error uploading file, check your connection and try again";
                         }
@@ -314,7 +314,7 @@ namespace MyTimeline
                         {
                             // A later matching request overwrites an earlier one, so with several
                             // requests for one project the last one listed wins.
-                            item.Status = item2.TransferStatus.ToString();
+                            item.Status = request.TransferStatus.ToString();
                         }
                     }
                 }
@@ -438,7 +438,7 @@ namespace MyTimeline
 
                     // The temporary copy sits in the same folder as the target so the final
                     // MoveFile only renames it.
-                    using (var filestream2 = new IsolatedStorageFileStream(System.IO.Path.GetDirectoryName(filename) + "/_1_" + System.IO.Path.GetFileName(filename), FileMode.CreateNew, store))
+                    using (var resizedStream = new IsolatedStorageFileStream(System.IO.Path.GetDirectoryName(filename) + "/_1_" + System.IO.Path.GetFileName(filename), FileMode.CreateNew, store))
                     {
                         // Save the resized image to a temporary file with a quality of 100.
 
@@ -469,13 +469,13 @@ namespace MyTimeline
                         // of 400 gives 0.4, so 400x200.
                         minRatio = Math.Min(vRatio, hRatio);
 
-                        var ww = Convert.ToInt32(width * minRatio);
-                        var hh = Convert.ToInt32(height * minRatio);
+                        var newWidth = Convert.ToInt32(width * minRatio);
+                        var newHeight = Convert.ToInt32(height * minRatio);
 
                         // The output is always JPEG at quality 100, even when the file name ends
                         // in .png.
-                        bmp.SaveJpeg(filestream2, ww, hh, 0, 100);
-                        filestream2.Close();
+                        bmp.SaveJpeg(resizedStream, newWidth, newHeight, 0, 100);
+                        resizedStream.Close();
                     }
                 }
                 // The original is removed before the move, because MoveFile does not overwrite an
@@ -506,11 +506,11 @@ namespace MyTimeline
                     // The paired "__<name>" file is removed too; its prefix differs from the "_1_"
                     // prefix SaveAndResize uses.
                     store.DeleteFile(file);
-                    string file2 = System.IO.Path.GetDirectoryName(file) + "/__" + System.IO.Path.GetFileName(file);
+                    string resizedFile = System.IO.Path.GetDirectoryName(file) + "/__" + System.IO.Path.GetFileName(file);
 
-                    if (store.FileExists(file2))
+                    if (store.FileExists(resizedFile))
                     {
-                        store.DeleteFile(file2);
+                        store.DeleteFile(resizedFile);
                     }
                 }
             }
@@ -578,11 +578,7 @@ namespace MyTimeline
                 if (!store.FileExists(file))
                     return null;
 
-                var st = store.OpenFile(file, FileMode.Open);
-
-                StreamResourceInfo info = new StreamResourceInfo(st, null);
-
-                return st;
+                return store.OpenFile(file, FileMode.Open);
 
             }
         }

@@ -296,12 +296,7 @@ namespace System.Windows.Data
 
 namespace System.Windows.Resources
 {
-    public class StreamResourceInfo
-    {
-        public StreamResourceInfo(Stream stream, string contentType) { Stream = stream; ContentType = contentType; }
-        public Stream Stream { get; private set; }
-        public string ContentType { get; private set; }
-    }
+    internal class ResourcesPlaceholder { }
 }
 
 namespace System.Windows.Threading
