@@ -47,17 +47,17 @@ namespace MyTimeline
             base.ApplicationBar = new ApplicationBar();
             base.ApplicationBar.IsVisible = true;
             base.ApplicationBar.IsMenuEnabled = true;
-            ApplicationBarIconButton item = new ApplicationBarIconButton(new Uri("Images/appbar.cancel.rest.png", UriKind.Relative));
-            item.Text = "Cancel";
-            item.Click += new EventHandler(this.btnCancel_Click);
-            base.ApplicationBar.Buttons.Add(item);
+            ApplicationBarIconButton btnCancel = new ApplicationBarIconButton(new Uri("Images/appbar.cancel.rest.png", UriKind.Relative));
+            btnCancel.Text = "Cancel";
+            btnCancel.Click += new EventHandler(this.btnCancel_Click);
+            base.ApplicationBar.Buttons.Add(btnCancel);
         }
 
         private void button1_Click(object sender, RoutedEventArgs e)
         {
             // Orange text means work is in progress. It turns green when uploading starts and
             // again on completion.
-            this.txtMessage.Foreground = new SolidColorBrush(Color.FromArgb(0xff, 0xbe, 0x70, 0x3f));
+            this.txtMessage.Foreground = new SolidColorBrush(Color.FromArgb(255, 190, 112, 63));
             this.txtMessage.Text = "Compressing Timeline";
             this.objProgress.IsIndeterminate = true;
             // Compression and queuing run off the UI thread. Every later UI change goes through
@@ -74,9 +74,9 @@ namespace MyTimeline
             FileManager.ZipProject(App.ViewModel.CurrentProject);
             base.Dispatcher.BeginInvoke(delegate {
                 this.txtMessage.Text = "Uploading Timeline";
-                this.txtMessage.Foreground = new SolidColorBrush(Color.FromArgb(0xff, 0x5c, 190, 0x3f));
+                this.txtMessage.Foreground = new SolidColorBrush(Color.FromArgb(255, 92, 190, 63));
             });
-            this.SetupBackgroundTransfer("projects/" + App.ViewModel.CurrentProject.ID.ToString() + "/project.zip");
+            this.SetupBackgroundTransfer("projects/" + App.ViewModel.CurrentProject.ID + "/project.zip");
         }
 
         private void btnCancel_Click(object sender, EventArgs e)
@@ -88,7 +88,7 @@ namespace MyTimeline
         {
             // Completed requests still count against the per-app transfer limit until removed, so
             // they are cleared before the limit check below. Each one is disposed after removal.
-            if (BackgroundTransferService.Requests.Count<BackgroundTransferRequest>() > 0)
+            if (BackgroundTransferService.Requests.Count() > 0)
             {
                 foreach (BackgroundTransferRequest request in BackgroundTransferService.Requests)
                 {
@@ -103,7 +103,7 @@ namespace MyTimeline
             // Completed requests were removed just above, so this count covers only pending or
             // active transfers; at five or more no new request is queued and the zip stays where
             // it is.
-            if (BackgroundTransferService.Requests.Count<BackgroundTransferRequest>() >= 5)
+            if (BackgroundTransferService.Requests.Count() >= 5)
             {
                 base.Dispatcher.BeginInvoke(delegate {
                     this.objProgress.IsIndeterminate = false;
@@ -115,13 +115,13 @@ namespace MyTimeline
                 // The upload name joins the project ID with the current tick count, so
                 // re-uploading the same project gives a new file name each time. For example, ID 7
                 // at 634500000000000000 ticks becomes "7634500000000000000.zip".
-                string str = App.ViewModel.CurrentProject.ID.ToString() + DateTime.Now.Ticks.ToString() + ".zip";
+                string uploadName = App.ViewModel.CurrentProject.ID + DateTime.Now.Ticks.ToString() + ".zip";
                 // Background uploads are read from the shared/transfers folder in isolated
                 // storage, so the zip is moved there first and this URI points at that copy.
-                Uri uri = new Uri("shared/transfers/" + str, UriKind.RelativeOrAbsolute);
+                Uri uri = new Uri("shared/transfers/" + uploadName, UriKind.RelativeOrAbsolute);
                 try
                 {
-                    FileManager.MoveFile(filename, "shared/transfers/" + str);
+                    FileManager.MoveFile(filename, "shared/transfers/" + uploadName);
                 }
                 catch
                 {
@@ -132,23 +132,23 @@ namespace MyTimeline
                     // Without the moved file there is nothing to upload, so no request is created.
                     return;
                 }
-                BackgroundTransferRequest request2 = new BackgroundTransferRequest(new Uri("http://www.timeline-share.example/timeline"));
-                request2.Method = "POST";
-                request2.UploadLocation = uri;
-                request2.Headers.Add("uid", App.ViewModel.PhoneID);
-                request2.Headers.Add("pid", App.ViewModel.CurrentProject.ID.ToString());
+                BackgroundTransferRequest transferRequest = new BackgroundTransferRequest(new Uri("http://www.timeline-share.example/timeline"));
+                transferRequest.Method = "POST";
+                transferRequest.UploadLocation = uri;
+                transferRequest.Headers.Add("uid", App.ViewModel.PhoneID);
+                transferRequest.Headers.Add("pid", App.ViewModel.CurrentProject.ID);
                 // The project ID is kept on the request so a later handler can tell which project
                 // a transfer belongs to.
-                request2.Tag = App.ViewModel.CurrentProject.ID;
-                request2.TransferPreferences = TransferPreferences.AllowCellularAndBattery;
+                transferRequest.Tag = App.ViewModel.CurrentProject.ID;
+                transferRequest.TransferPreferences = TransferPreferences.AllowCellularAndBattery;
                 // This handler is attached only to this page's request object, so its status
                 // updates reach this page alone.
-                request2.TransferStatusChanged += new EventHandler<BackgroundTransferEventArgs>(this.transferRequest_TransferStatusChanged);
+                transferRequest.TransferStatusChanged += new EventHandler<BackgroundTransferEventArgs>(this.transferRequest_TransferStatusChanged);
                 try
                 {
                     // The project is marked shared and saved only after Add succeeds. A failed Add
                     // leaves its stored state unchanged.
-                    BackgroundTransferService.Add(request2);
+                    BackgroundTransferService.Add(transferRequest);
                     App.ViewModel.CurrentProject.Shared = true;
                     App.ViewModel.CurrentProject.Status = "Uploading";
                     FileManager.SaveProject(App.ViewModel.CurrentProject);
@@ -169,7 +169,7 @@ namespace MyTimeline
                     });
                     base.Dispatcher.BeginInvoke(delegate {
                         this.txtMessage.Text = "Upload Failed";
-                        this.txtMessage.Foreground = new SolidColorBrush(Color.FromArgb(0xff, 190, 0x3f, 0x3f));
+                        this.txtMessage.Foreground = new SolidColorBrush(Color.FromArgb(255, 190, 63, 63));
                     });
                 }
                 catch (Exception)
@@ -179,7 +179,7 @@ namespace MyTimeline
                     });
                     base.Dispatcher.BeginInvoke(delegate {
                         this.txtMessage.Text = "Upload Failed";
-                        this.txtMessage.Foreground = new SolidColorBrush(Color.FromArgb(0xff, 190, 0x3f, 0x3f));
+                        this.txtMessage.Foreground = new SolidColorBrush(Color.FromArgb(255, 190, 63, 63));
                     });
                 }
                 // This runs on every path that reaches Add, whether it succeeded or failed.
@@ -196,7 +196,7 @@ namespace MyTimeline
             {
                 base.Dispatcher.BeginInvoke(delegate {
                     this.txtMessage.Text = "Upload Complete";
-                    this.txtMessage.Foreground = new SolidColorBrush(Color.FromArgb(0xff, 0x5c, 190, 0x3f));
+                    this.txtMessage.Foreground = new SolidColorBrush(Color.FromArgb(255, 92, 190, 63));
                 });
             }
         }
