@@ -103,7 +103,7 @@ namespace MyTimeline
                     // The tile carries the project ID in the query string; OnNavigatedTo reads it
                     // back when the app is started from the tile.
                     Uri tileNavUri = new Uri("/TimeLineView.xaml?ID=" +  App.ViewModel.CurrentProject.ID, UriKind.Relative);
-                    ShellTileData sample3TileData = new StandardTileData()
+                    ShellTileData tileData = new StandardTileData()
                     {
                         BackgroundImage = new Uri("isostore:/Shared/ShellContent/" + App.ViewModel.CurrentProject.ID + ".png", UriKind.Absolute),
                         Title = App.ViewModel.CurrentProject.Name
@@ -111,17 +111,17 @@ namespace MyTimeline
                     // ShellTile.Create navigates away from the app, and it throws if a tile with
                     // the same URI already exists; the empty catch below swallows that case and
                     // any storage error.
-                    ShellTile.Create(tileNavUri, sample3TileData);
+                    ShellTile.Create(tileNavUri, tileData);
                 }
                 else 
                 {
                     Uri tileNavUri = new Uri("/TimeLineView.xaml?ID=" + App.ViewModel.CurrentProject.ID, UriKind.Relative);
-                    ShellTileData sample3TileData = new StandardTileData()
+                    ShellTileData tileData = new StandardTileData()
                     {
                         BackgroundImage = new Uri("/Images/IconContent.png", UriKind.Relative),
                         Title = App.ViewModel.CurrentProject.Name
                     };
-                    ShellTile.Create(tileNavUri, sample3TileData);
+                    ShellTile.Create(tileNavUri, tileData);
                 }
             }
             catch { }
@@ -347,29 +347,29 @@ namespace MyTimeline
                 // each other are compared in turn.
                 headerFixes.Sort();
 
-                // MinValue makes the first header always count as new. Despite its name, dup is
-                // true when the date differs from the last kept header.
+                // MinValue makes the first header always count as new. newPeriod is true when the
+                // date differs from the last kept header.
                 DateTime last = DateTime.MinValue;
                 Border fixedHeader = null;
                 foreach (var header in headerFixes)
                 {
-                    var dup = false;
+                    var newPeriod = false;
                     if (current.HeaderType == TimeLineHeaders.Day)
                     {
-                        dup = last != header.Date;
+                        newPeriod = last != header.Date;
                     }
                     else if (current.HeaderType == TimeLineHeaders.Month)
                     {
                         // Both dates are moved back to the first of their month, so any two days
                         // in the same month compare equal.
-                        dup = last.AddDays(-1 * (last.Day - 1)) != header.Date.AddDays(-1 *  (header.Date.Day - 1));
+                        newPeriod = last.AddDays(-1 * (last.Day - 1)) != header.Date.AddDays(-1 *  (header.Date.Day - 1));
                     }
                     else if (current.HeaderType == TimeLineHeaders.Year)
                     {
-                        dup = last.Year != header.Date.Year;
+                        newPeriod = last.Year != header.Date.Year;
                     }
 
-                    if (dup)
+                    if (newPeriod)
                     {
                         last = header.Date;
                         fixedHeader = header.Header;
@@ -387,7 +387,7 @@ namespace MyTimeline
             {
                 // A failure here leaves the tiles built so far on screen; the exception is kept
                 // only in a local variable.
-                var errot = ex.ToString();
+                var error = ex.ToString();
             }
             finally
             {
