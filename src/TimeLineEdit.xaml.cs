@@ -694,28 +694,28 @@ namespace MyTimeline
 
             DateTime previous=DateTime.MinValue;
             Border currentheader=null;
-            bool delete=false;
+            bool newPeriod=false;
 
             foreach (HeaderFix hf in headers)
             {
-                delete = false;
+                newPeriod = false;
                 if (p.HeaderType == TimeLineHeaders.Day)
                 {
-                  delete=previous != hf.Date;
+                  newPeriod=previous != hf.Date;
                 }
                 else if (p.HeaderType == TimeLineHeaders.Month)
                 {
                     // Subtracting Day-1 moves both dates to the 1st of their month, so 3 May and
                     // 28 May both become 1 May and share a header. Because the whole date is
                     // compared, May of different years stay apart.
-                    delete= previous.AddDays(-1 * (previous.Day - 1)) != hf.Date.AddDays(-1 * (hf.Date.Day - 1));
+                    newPeriod= previous.AddDays(-1 * (previous.Day - 1)) != hf.Date.AddDays(-1 * (hf.Date.Day - 1));
                 }
                else if (p.HeaderType == TimeLineHeaders.Year)
                 {
-                    delete= previous.Year != hf.Date.Year;
+                    newPeriod= previous.Year != hf.Date.Year;
                 }
 
-                if (delete)
+                if (newPeriod)
               {
                   previous = hf.Date;
                   currentheader=hf.Header;
@@ -800,10 +800,10 @@ namespace MyTimeline
         //Edit item which is selected by the user
         void img_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Point NotSel = e.GetPosition(objGrid);
+            Point mouseUp = e.GetPosition(objGrid);
             // Only horizontal movement is measured. A finger that travels more than 15 px sideways
             // between down and up is treated as a scroll, not a tap.
-            double distance = Math.Abs(mouseDown.X - NotSel.X);
+            double distance = Math.Abs(mouseDown.X - mouseUp.X);
 
             if (distance > 15)
             {
@@ -898,8 +898,8 @@ namespace MyTimeline
         //User has selected or deselected a square
         void b_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Point NotSel = e.GetPosition(objGrid);
-            double distance = Math.Abs(mouseDown.X - NotSel.X);
+            Point mouseUp = e.GetPosition(objGrid);
+            double distance = Math.Abs(mouseDown.X - mouseUp.X);
             
             if (distance > 15)
             {
@@ -958,7 +958,7 @@ namespace MyTimeline
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             // Sizes step by 2 and stay between 18 and 100, starting from the even default of 18.
-            if (CurrentFontSize>18)
+            if (CurrentFontSize>DefaultFontSize)
           {
             CurrentFontSize = CurrentFontSize - 2;
           }
