@@ -18,7 +18,7 @@ namespace MyTimeline
 {
     public partial class MainPage : PhoneApplicationPage
     {
-        private Timer t;
+        private Timer pollTimer;
 
         // Constructor
         public MainPage()
@@ -68,7 +68,7 @@ namespace MyTimeline
             // Polls every 2 s, starting after 2 s, because status events only reach requests that
             // existed when this page was shown. The callback runs on a thread-pool thread, so
             // every Status change is marshalled to the UI thread with Dispatcher.BeginInvoke.
-            t = new Timer(delegate(object x)
+            pollTimer = new Timer(delegate(object x)
             {
                 try
                 {
@@ -152,10 +152,10 @@ namespace MyTimeline
         protected override void OnNavigatingFrom(System.Windows.Navigation.NavigatingCancelEventArgs e)
         {
             base.OnNavigatingFrom(e);
-            if (t != null)
+            if (pollTimer != null)
             {
-                t.Dispose();
-                t = null;
+                pollTimer.Dispose();
+                pollTimer = null;
             }
             foreach (var btr in BackgroundTransferService.Requests)
             {

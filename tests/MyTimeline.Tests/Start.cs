@@ -55,7 +55,7 @@ namespace MyTimeline.Tests
         private static void StopPolling()
         {
             var page = last == null ? null : last.Page as MainPage;
-            var timer = page == null ? null : (Timer)typeof(MainPage).GetField("t", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+            var timer = page == null ? null : (Timer)typeof(MainPage).GetField("pollTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
             if (timer == null) return;
             using (var stopped = new ManualResetEvent(false))
                 if (timer.Dispose(stopped)) stopped.WaitOne();
