@@ -17,8 +17,8 @@ namespace MyTimeline
             // in Two.
             if (value is Deuce<string, string>)
             {
-                var str = (Deuce<string, string>)value;
-                Uri uri2 = new Uri("/MyTimeline;component/" + str.Two, UriKind.Relative);
+                var labelAndPath = (Deuce<string, string>)value;
+                Uri uri2 = new Uri("/MyTimeline;component/" + labelAndPath.Two, UriKind.Relative);
                 return new BitmapImage(uri2);
             }
 
