@@ -125,11 +125,8 @@ namespace MyTimeline
         /// </summary>
         public int CompareTo(TimeItem other)
         {
-            var toReturn = 0;
             //Ascending
-            toReturn = this.Coords[0].One.CompareTo(other.Coords[0].One);
-
-            return toReturn;
+            return this.Coords[0].One.CompareTo(other.Coords[0].One);
         }
 
         #endregion
