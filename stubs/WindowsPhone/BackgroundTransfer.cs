@@ -67,8 +67,8 @@ namespace Microsoft.Phone.BackgroundTransfer
             lock (requests) requests.Add(request);
             request.SetStatus(TransferStatus.Waiting, null);
             // The file is read before Add returns, as the phone holds a queued upload's file: the
-            // app may then clear shared/transfers.
-            Upload(request);
+            // app may then clear shared/transfers. The sending goes on in the background.
+            _ = Upload(request);
         }
 
         public static void Remove(BackgroundTransferRequest request)
