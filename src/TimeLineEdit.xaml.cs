@@ -378,7 +378,8 @@ namespace MyTimeline
             //Person didn't select an image or text! The text counts unless the type is Image, the
             //image unless it is Text. This is checked before the item is changed, so a refused
             //edit leaves it as it was.
-            if (string.IsNullOrWhiteSpace(objInputType.SelectedItem.ToString() == "Image" ? null : txtInput.Text) && string.IsNullOrWhiteSpace(objInputType.SelectedItem.ToString() == "Text" ? null : SelectedImageName))
+            if ((objInputType.SelectedItem.ToString() == "Image" || string.IsNullOrWhiteSpace(txtInput.Text))
+                && (objInputType.SelectedItem.ToString() == "Text" || string.IsNullOrWhiteSpace(SelectedImageName)))
             {
               objNotify.Text = "Please select an image or some text";
               objNotify.IsOpen = true;
